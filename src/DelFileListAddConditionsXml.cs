@@ -361,7 +361,7 @@ namespace StdbUpdateUsingCabs
                         {
                             // The newer of the two update versions is used; for example print 2.1
                             // and presen 2.3 give 2.3.
-                            latestVersoin = Util.IsVersionNewer(pac.PrintUpdateVersion, pac.PresenUpdateVersion) ? pac.PresenUpdateVersion : pac.PrintUpdateVersion;
+                            latestVersoin = Util.IsVersionNewer(pac.PrintUpdateVersion, pac.PresenUpdateVersion) ? pac.PrintUpdateVersion : pac.PresenUpdateVersion;
                         }
                         else if(!IsVersionNullOrZero(pac.PrintUpdateVersion))
                         {

@@ -338,7 +338,7 @@ namespace StdbUpdateUsingCabs
         /// </summary>
         /// <param name="path">xmlファイルのパス</param>
         /// <returns>バージョン情報(取得できない場合はnull)</returns>
-        private static VersionAttr GetVersionFromXml(string path)
+        internal static VersionAttr GetVersionFromXml(string path)
         {
             VersionAttr retVer = null;
             XmlReader reader = null;
