@@ -106,7 +106,8 @@ namespace StdbUpdateUsingCabs.Tests
         }
 
         /// <summary>
-        /// レイアウトxml(各ファイルは指定した機能だけ、機能フォルダ直下)とgcabで作ったCabファイルを置く
+        /// レイアウトxml(各ファイルは指定した機能だけ、機能フォルダ直下)とgcabで作ったCabファイルを置く。
+        /// 各ファイルの中身はCabのバージョンをCopyFileCheckVerに持つxml。
         /// </summary>
         /// <param name="files">ファイル名と機能番号</param>
         public string Cab(string name, string version, params (string fileName, int feature)[] files)
@@ -116,7 +117,7 @@ namespace StdbUpdateUsingCabs.Tests
             for (int i = 0; i < files.Length; i++)
             {
                 string guid = i.ToString("D4");
-                Write(Path.Combine(source, "_0000" + guid), files[i].fileName + " " + version);
+                Write(Path.Combine(source, "_0000" + guid), string.Format("<file CopyFileCheckVer=\"{0}\">{1}</file>", version, files[i].fileName));
                 components += string.Format(
                     "<component Name=\"c{0}\" DontCreateDirectory=\"true\"><file id=\"f{0}\" name=\"{1}\" guid=\"{{0000-{2}}}\"/><feature index=\"{3}\"/></component>",
                     i, files[i].fileName, guid, files[i].feature);
