@@ -315,6 +315,17 @@ namespace StdbUpdateUsingCabs
                             }
                         }
                     }
+                    else if (!element.IsFolder && System.IO.Directory.Exists(Path.GetDirectoryName(element.Path)) && IsRemove(element, pacList))
+                    {
+                        // WildCard(*,?)を含むファイル指定は、一致するファイルすべて
+                        foreach (string item in System.IO.Directory.GetFiles(Path.GetDirectoryName(element.Path), Path.GetFileName(element.Path)))
+                        {
+                            if (Result.ContainsKey(item) == false)
+                            {
+                                Result.Add(item, element.IsFolder);
+                            }
+                        }
+                    }
                 }
             }
 

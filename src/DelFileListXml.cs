@@ -264,6 +264,17 @@ namespace StdbUpdateUsingCabs
                             }
                         }
                     }
+                    else if (!element.IsFolder && System.IO.Directory.Exists(Path.GetDirectoryName(element.Path)))
+                    {
+                        // WildCard(*,?)を含むファイル指定は、一致するファイルすべて
+                        foreach (string file in System.IO.Directory.GetFiles(Path.GetDirectoryName(element.Path), Path.GetFileName(element.Path)))
+                        {
+                            if (IsRemove(file, element) && Result.ContainsKey(file) == false)
+                            {
+                                Result.Add(file, element.IsFolder);
+                            }
+                        }
+                    }
                 }
             }
 

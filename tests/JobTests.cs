@@ -81,9 +81,10 @@ namespace StdbUpdateUsingCabs.Tests
             string math = package.Install("math", "0021", 3, 5);
             string science = package.Install("science", "0031", 3);
             TestPackage.Write(Path.Combine(math, "3", "old.txt"), "");
+            TestPackage.Write(Path.Combine(math, "3", "old_a.txt"), "");
             package.Settings("system", "math=\"1\" science=\"1\"", "Update0_System.cab");
             package.Cab("Update0_System", "2.0", ("print.txt", 3), ("presen.txt", 5));
-            package.WritePackageFile("DelFileList.xml", "<delfiles><file path=\"3\\old.txt\"/></delfiles>");
+            package.WritePackageFile("DelFileList.xml", "<delfiles><file path=\"3\\old.txt\"/><file path=\"3\\old_*.txt\"/></delfiles>");
             package.WritePackageFile("AllUpdateFiles.xml", "<updatefiles><updatefile path=\"3\\print.txt\"/></updatefiles>");
             string fontTitle = "StdbTestFont" + Guid.NewGuid().ToString("N");
             package.WritePackageFile("FontList.xml", string.Format("<fonts><font title=\"{0}\" file=\"StdbTestFont.ttf\"/></fonts>", fontTitle));
@@ -98,6 +99,7 @@ namespace StdbUpdateUsingCabs.Tests
                 Assert.True(File.Exists(Path.Combine(science, "3", "print.txt")));
                 Assert.False(Directory.Exists(Path.Combine(science, "5")));
                 Assert.False(File.Exists(Path.Combine(math, "3", "old.txt")));
+                Assert.False(File.Exists(Path.Combine(math, "3", "old_a.txt")));
                 Assert.Contains("3\\print.txt", File.ReadAllText(Path.Combine(science, "AllUpdateFiles.xml")));
                 Assert.Equal("font", File.ReadAllText(installedFont));
                 Assert.Contains(shown, text => text.StartsWith("システムのアップデート結果") && text.Contains(math) && text.Contains(science));
@@ -160,13 +162,15 @@ namespace StdbUpdateUsingCabs.Tests
             string math = PrepareUpdate(type);
             TestPackage.Write(Path.Combine(math, "3", "installed.txt"), "");
             TestPackage.Write(Path.Combine(math, "3", "other.txt"), "");
+            TestPackage.Write(Path.Combine(math, "3", "wild_a.txt"), "");
             package.WritePackageFile("DelFileListAddConditions.xml",
-                "<delfiles><file path=\"3\\installed.txt\" Id=\"0021\"/><file path=\"3\\other.txt\" Id=\"0099\"/></delfiles>");
+                "<delfiles><file path=\"3\\installed.txt\" Id=\"0021\"/><file path=\"3\\other.txt\" Id=\"0099\"/><file path=\"3\\wild_*.txt\" Id=\"0021\"/></delfiles>");
 
             TestPackage.ClickStart();
 
             Assert.False(File.Exists(Path.Combine(math, "3", "installed.txt")));
             Assert.True(File.Exists(Path.Combine(math, "3", "other.txt")));
+            Assert.False(File.Exists(Path.Combine(math, "3", "wild_a.txt")));
         }
 
         [Theory]
