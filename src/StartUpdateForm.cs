@@ -123,13 +123,15 @@ namespace StdbUpdateUsingCabs
                 MessageBox.Show(ex.Message, "Studyaid D.B. アップデート",
                 MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show("アップデート中にエラーが発生しました。\n" + ex.Message, "アップデート",
+                MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             finally
             {
                 // This runs on every path, so the dialog closes after success, a reported error, a
-                // declined licence or a silently ignored exception.
+                // declined licence or an unexpected error.
                 this.Close();
             }
         }

@@ -187,6 +187,17 @@ namespace StdbUpdateUsingCabs.Tests
         }
 
         [Fact]
+        public void UnexpectedError_IsShownAsAWarning()
+        {
+            PrepareUpdate("system");
+            package.WritePackageFile("DelFileListAddConditions.xml", "<delfiles><file path=\"3\\new.txt\" Id=\"0021\" version=\"1.2.3.4.5\"/></delfiles>");
+
+            var shown = TestPackage.ClickStart();
+
+            Assert.StartsWith("アップデート中にエラーが発生しました。", shown.Last());
+        }
+
+        [Fact]
         public void ErrorLog_RecordsAFailedFolder()
         {
             string math = package.Install("math", "0021", 3);
