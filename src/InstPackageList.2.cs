@@ -84,12 +84,13 @@ namespace StdbUpdateUsingCabs
         }
 
         /// <summary>
-        /// Adds every package element in the file to Packages. Nothing is cleared first, so loading
-        /// a second time, or loading a file with a repeated Id, makes Dictionary.Add throw.
+        /// Replaces Packages with every package element in the file. A file with a repeated Id
+        /// makes Dictionary.Add throw.
         /// </summary>
         public void Load(string path)
         {
             Path = path;
+            Packages.Clear();
             StreamReader sr = new StreamReader(path);
             XmlReader xr = XmlReader.Create(sr);
 

@@ -70,7 +70,7 @@ namespace StdbUpdateUsingCabs.Tests
             InstPackageList list = new InstPackageList();
 
             Assert.True(list.IsEqualInstallStatus(path, "0021", "presen", "false"));
-            Assert.False(new InstPackageList().IsEqualInstallStatus(path, "0021", "print", "false"));
+            Assert.False(list.IsEqualInstallStatus(path, "0021", "print", "false"));
             Assert.True(new InstPackageList().IsEqualAllIdsInstallStatus(path, "print", "true"));
             Assert.False(list.IsEqualAllIdsInstallStatus("presen", "true"));
             Assert.False(list.IsAllSystemInstalled());
