@@ -91,72 +91,73 @@ namespace StdbUpdateUsingCabs
         {
             Path = path;
             Packages.Clear();
-            StreamReader sr = new StreamReader(path);
-            XmlReader xr = XmlReader.Create(sr);
-
-            while (xr.Read())
+            using (StreamReader sr = new StreamReader(path))
+            using (XmlReader xr = XmlReader.Create(sr))
             {
-                switch (xr.NodeType)
+                while (xr.Read())
                 {
-                    case XmlNodeType.Element:
-                        string nodeName = xr.LocalName.ToLower();
-                        switch (nodeName)
-                        {
-                            case "packages":
-                                //	<packages version="1.0.0.0">
-                                Version = Util.GetAttributeCaseInsensitive(xr, "CopyFileCheckVer");
-                                break;
-                            case "package":
-                                //	<package Id="0021" PrintUpdateVersion="8.7.0.2" PresenUpdateVersion="8.7.1.1" MasterName="インデックスカスタマイズ　フル解像度版第２巻(埼玉２９) Ver・８.８.８.８" GroupId="0021" Nendo="우" GroupNo="우" ItemNo="우" asoldprint="false" Date="2005/01/04" print="True" PrintSize="44010148" presen="True" PresenSize="0">
-                                string strDate = Util.GetAttributeCaseInsensitive(xr, "Date");
-                                string strPrintUpdateVersion = Util.GetAttributeCaseInsensitive(xr, "PrintUpdateVersion");
-                                string strPresenUpdateVersion = Util.GetAttributeCaseInsensitive(xr, "PresenUpdateVersion");
-                                string strMasterName = Util.GetAttributeCaseInsensitive(xr, "MasterName");
-                                string id = Util.GetAttributeCaseInsensitive(xr, "Id");
-                                string groupId = Util.GetAttributeCaseInsensitive(xr, "GroupId");
-                                string itemNo = Util.GetAttributeCaseInsensitive(xr, "ItemNo");
-                                string nendo = Util.GetAttributeCaseInsensitive(xr, "Nendo");
-                                string groupNo = Util.GetAttributeCaseInsensitive(xr, "GroupNo");
-                                string strAsOldPrint = Util.GetAttributeCaseInsensitive(xr, "asoldprint");
+                    switch (xr.NodeType)
+                    {
+                        case XmlNodeType.Element:
+                            string nodeName = xr.LocalName.ToLower();
+                            switch (nodeName)
+                            {
+                                case "packages":
+                                    //	<packages version="1.0.0.0">
+                                    Version = Util.GetAttributeCaseInsensitive(xr, "CopyFileCheckVer");
+                                    break;
+                                case "package":
+                                    //	<package Id="0021" PrintUpdateVersion="8.7.0.2" PresenUpdateVersion="8.7.1.1" MasterName="インデックスカスタマイズ　フル解像度版第２巻(埼玉２９) Ver・８.８.８.８" GroupId="0021" Nendo="우" GroupNo="우" ItemNo="우" asoldprint="false" Date="2005/01/04" print="True" PrintSize="44010148" presen="True" PresenSize="0">
+                                    string strDate = Util.GetAttributeCaseInsensitive(xr, "Date");
+                                    string strPrintUpdateVersion = Util.GetAttributeCaseInsensitive(xr, "PrintUpdateVersion");
+                                    string strPresenUpdateVersion = Util.GetAttributeCaseInsensitive(xr, "PresenUpdateVersion");
+                                    string strMasterName = Util.GetAttributeCaseInsensitive(xr, "MasterName");
+                                    string id = Util.GetAttributeCaseInsensitive(xr, "Id");
+                                    string groupId = Util.GetAttributeCaseInsensitive(xr, "GroupId");
+                                    string itemNo = Util.GetAttributeCaseInsensitive(xr, "ItemNo");
+                                    string nendo = Util.GetAttributeCaseInsensitive(xr, "Nendo");
+                                    string groupNo = Util.GetAttributeCaseInsensitive(xr, "GroupNo");
+                                    string strAsOldPrint = Util.GetAttributeCaseInsensitive(xr, "asoldprint");
 
-                                // A missing Date becomes DateTime.MinValue, and Save leaves the
-                                // attribute out in that case. A present but malformed date throws
-                                // here.
-                                DateTime nowdate = strDate != null ? DateTime.Parse(strDate) : DateTime.MinValue;
+                                    // A missing Date becomes DateTime.MinValue, and Save leaves the
+                                    // attribute out in that case. A present but malformed date throws
+                                    // here.
+                                    DateTime nowdate = strDate != null ? DateTime.Parse(strDate) : DateTime.MinValue;
 
-                                InstPackage package = new InstPackage(strMasterName, id, groupId, itemNo,
-                                nendo, groupNo, strAsOldPrint, nowdate,
-                                strPrintUpdateVersion == null ? VersionAttr.Parse("0.0.0.0") : VersionAttr.Parse(strPrintUpdateVersion),
-                                strPresenUpdateVersion == null ? VersionAttr.Parse("0.0.0.0") : VersionAttr.Parse(strPresenUpdateVersion));
+                                    InstPackage package = new InstPackage(strMasterName, id, groupId, itemNo,
+                                    nendo, groupNo, strAsOldPrint, nowdate,
+                                    strPrintUpdateVersion == null ? VersionAttr.Parse("0.0.0.0") : VersionAttr.Parse(strPrintUpdateVersion),
+                                    strPresenUpdateVersion == null ? VersionAttr.Parse("0.0.0.0") : VersionAttr.Parse(strPresenUpdateVersion));
 
-                                //	印刷
-                                string size = Util.GetAttributeCaseInsensitive(xr, "PrintSize");
-                                // A missing size counts as 0, and Save does not write a zero size.
-                                // UInt64.Parse throws on a negative or non-numeric size.
-                                UInt64 featureSize = (size == null) ? 0 : UInt64.Parse(size);
-                                package.AddInstFeature(Util.GetAttributeCaseInsensitive(xr, "Print"), "Print", featureSize);
-                                //	プレゼン
-                                size = Util.GetAttributeCaseInsensitive(xr, "PresenSize");
-                                featureSize = (size == null) ? 0 : UInt64.Parse(size);
-                                package.AddInstFeature(Util.GetAttributeCaseInsensitive(xr, "Presen"), "Presen", featureSize);
+                                    //	印刷
+                                    string size = Util.GetAttributeCaseInsensitive(xr, "PrintSize");
+                                    // A missing size counts as 0, and Save does not write a zero size.
+                                    // UInt64.Parse throws on a negative or non-numeric size.
+                                    UInt64 featureSize = (size == null) ? 0 : UInt64.Parse(size);
+                                    package.AddInstFeature(Util.GetAttributeCaseInsensitive(xr, "Print"), "Print", featureSize);
+                                    //	プレゼン
+                                    size = Util.GetAttributeCaseInsensitive(xr, "PresenSize");
+                                    featureSize = (size == null) ? 0 : UInt64.Parse(size);
+                                    package.AddInstFeature(Util.GetAttributeCaseInsensitive(xr, "Presen"), "Presen", featureSize);
 
-                                //	プレゼンデータ
-                                size = Util.GetAttributeCaseInsensitive(xr, "PresenDataSize");
-                                featureSize = (size == null) ? 0 : UInt64.Parse(size);
-                                package.AddInstFeature(Util.GetAttributeCaseInsensitive(xr, "PresenData"), "PresenData", featureSize);
+                                    //	プレゼンデータ
+                                    size = Util.GetAttributeCaseInsensitive(xr, "PresenDataSize");
+                                    featureSize = (size == null) ? 0 : UInt64.Parse(size);
+                                    package.AddInstFeature(Util.GetAttributeCaseInsensitive(xr, "PresenData"), "PresenData", featureSize);
 
-                                // The key is the Id attribute as written, so lookups need the same
-                                // string form. For example, "0021" and "21" are different keys.
-                                Packages.Add(package.Id, package);
-                                break;
-                            default:
-                                break;
-                        }
-                        break;
+                                    // The key is the Id attribute as written, so lookups need the same
+                                    // string form. For example, "0021" and "21" are different keys.
+                                    Packages.Add(package.Id, package);
+                                    break;
+                                default:
+                                    break;
+                            }
+                            break;
+                    }
                 }
+                xr.Close();
+                sr.Close();
             }
-            xr.Close();
-            sr.Close();
         }
 
         /// <summary>
