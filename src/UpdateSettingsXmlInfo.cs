@@ -153,7 +153,7 @@ namespace StdbUpdateUsingCabs
                                 case "includefile":
                                     // file elements are collected only while inside includefile;
                                     // the flag is cleared again at the matching end tag below.
-                                    FlagInIncludeFile = true;
+                                    FlagInIncludeFile = !xtr.IsEmptyElement;
                                     break;
                                 case "file":
                                     if (FlagInIncludeFile && xtr.HasAttributes)
@@ -171,7 +171,7 @@ namespace StdbUpdateUsingCabs
                             break;
                         case XmlNodeType.EndElement:
                             // A self-closing <includefile/> produces no EndElement, so the flag
-                            // would stay set for any later file elements.
+                            // is not set for it above.
                             if (xtr.LocalName == "includefile")
                             {
                                 FlagInIncludeFile = false;
