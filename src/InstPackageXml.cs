@@ -56,7 +56,10 @@ namespace StdbUpdateUsingCabs
                 System.IO.File.Delete(tempXmlPath);
 
             }
-            catch { }
+            catch (Exception e)
+            {
+                ErrorLog.Output(string.Format("バージョンの書き込みに失敗しました。({0})", instPackageXmlPath), e.Message);
+            }
 
         }
 
