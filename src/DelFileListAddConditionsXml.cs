@@ -367,25 +367,25 @@ namespace StdbUpdateUsingCabs
                     }
                     else
                     {
-                        VersionAttr latestVersoin = VersionAttr.Parse("1.0.0.0"); // Null値に対する比較結果は全て不正とするために製品バージョンよりも低い値をセット;
+                        VersionAttr latestVersion = VersionAttr.Parse("1.0.0.0"); // Null値に対する比較結果は全て不正とするために製品バージョンよりも低い値をセット;
                         if(!IsVersionNullOrZero(pac.PrintUpdateVersion) && !IsVersionNullOrZero(pac.PresenUpdateVersion))
                         {
                             // The newer of the two update versions is used; for example print 2.1
                             // and presen 2.3 give 2.3.
-                            latestVersoin = Util.IsVersionNewer(pac.PrintUpdateVersion, pac.PresenUpdateVersion) ? pac.PrintUpdateVersion : pac.PresenUpdateVersion;
+                            latestVersion = Util.IsVersionNewer(pac.PrintUpdateVersion, pac.PresenUpdateVersion) ? pac.PrintUpdateVersion : pac.PresenUpdateVersion;
                         }
                         else if(!IsVersionNullOrZero(pac.PrintUpdateVersion))
                         {
-                            latestVersoin = pac.PrintUpdateVersion;
+                            latestVersion = pac.PrintUpdateVersion;
                         }
                         else if(!IsVersionNullOrZero(pac.PresenUpdateVersion))
                         {
-                            latestVersoin = pac.PresenUpdateVersion;
+                            latestVersion = pac.PresenUpdateVersion;
                         }
 
                         // The entry is removed when its version is not newer than the installed
                         // update version, for example 2.0 against 2.3.
-                        if(!Util.IsVersionNewer(Di.Ver, latestVersoin))
+                        if(!Util.IsVersionNewer(Di.Ver, latestVersion))
                         {
                             //指定されたファイル(フォルダ)のバージョンが製品のバージョンと同じまたは新しい場合、削除対象となる
                             bRemove = true;

@@ -548,7 +548,7 @@ namespace StdbUpdateUsingCabs
         /// <param name="GroupId"></param>
         /// <param name="Feature"></param>
         /// <returns></returns>
-        public string GetInstlledNewestIdInGroupId(string GroupId, string Feature = "")
+        public string GetInstalledNewestIdInGroupId(string GroupId, string Feature = "")
         {
             string maxYearId = "";
             int maxYear = -1;

@@ -193,7 +193,7 @@ namespace StdbUpdateUsingCabs
         {
             // Every listed file is checked before reporting, so the message names all missing
             // files, not just the first. An empty list returns true.
-            bool isExeced = true;
+            bool result = true;
             try
             {
                 string notFoundFileMessage = string.Empty;
@@ -202,7 +202,7 @@ namespace StdbUpdateUsingCabs
                     if (!File.Exists(Path.Combine(FolderPath, fileName)))
                     {
                         notFoundFileMessage += string.Format("・{0}\n", fileName);
-                        isExeced = false;
+                        result = false;
                     }
                 }
                 if (!String.IsNullOrEmpty(notFoundFileMessage))
@@ -216,9 +216,9 @@ namespace StdbUpdateUsingCabs
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Studyaid D.B. アップデート", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                isExeced = false;
+                result = false;
             }
-            return isExeced;
+            return result;
         }
 
         /// <summary>
@@ -229,8 +229,8 @@ namespace StdbUpdateUsingCabs
         {
             // Every rule is checked and its message collected before anything is shown, so the
             // user sees all problems at once.
-            bool isExeced = false;
-            string desquestionMassage = "";
+            bool result = false;
+            string errorMessage = "";
             try
             {
                 if (IsSystem == true)
@@ -239,53 +239,53 @@ namespace StdbUpdateUsingCabs
                     // For example, math and science both set passes for system but fails for data.
                     if (GetUpdateSubjectsCount() >= 1)
                     {
-                        isExeced = true;
+                        result = true;
                     }
                     else
                     {
-                        desquestionMassage += "●システムをアップデートする教科を指定してください。\n";
+                        errorMessage += "●システムをアップデートする教科を指定してください。\n";
                     }
                 }
                 else if (IsSystem == false)
                 {
                     if (GetUpdateSubjectsCount() == 1)
                     {
-                        isExeced = true;
+                        result = true;
                     }
                     else
                     {
-                        desquestionMassage += "●データをアップデートする教科を1つだけ指定してください。\n";
+                        errorMessage += "●データをアップデートする教科を1つだけ指定してください。\n";
                     }
                 }
                 else
                 {
-                    desquestionMassage += "●typeの値が不正です。システムのアップデートかデータのアップデートかどちらかを指定してください。(type=\"system\" or \"data\")";
+                    errorMessage += "●typeの値が不正です。システムのアップデートかデータのアップデートかどちらかを指定してください。(type=\"system\" or \"data\")";
                 }
 
                 // Checked regardless of type, so a missing feature list is reported together with
                 // any subject or type error.
                 if (Features.Count() == 0)
                 {
-                    desquestionMassage += "●featureの指定がありません。\n";
+                    errorMessage += "●featureの指定がありません。\n";
                 }
 
                 if (IncludeFilesNameList.Count() == 0)
                 {
-                    desquestionMassage += "●includefileの指定がありません。\n";
+                    errorMessage += "●includefileの指定がありません。\n";
                 }
 
                 // Any collected message forces false, even when a subject rule above has already
-                // set isExeced to true.
-                if(!String.IsNullOrEmpty(desquestionMassage)){
-                    throw new UpdateException(desquestionMassage);
+                // set result to true.
+                if(!String.IsNullOrEmpty(errorMessage)){
+                    throw new UpdateException(errorMessage);
                 }
             }
             catch (UpdateException ex)
             {
                 MessageBox.Show(ex.Message, "Studyaid D.B. アップデート", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                isExeced = false;
+                result = false;
             }
-            return isExeced;
+            return result;
         }
 
         /// <summary>

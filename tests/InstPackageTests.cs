@@ -92,15 +92,15 @@ namespace StdbUpdateUsingCabs.Tests
         }
 
         [Fact]
-        public void GetInstlledNewestIdInGroupId_TakesTheNewestInstalledYear()
+        public void GetInstalledNewestIdInGroupId_TakesTheNewestInstalledYear()
         {
             InstPackageList list = Load("Id=\"1\" GroupId=\"G\" Nendo=\"20\" print=\"true\" presen=\"true\"",
                 "Id=\"2\" GroupId=\"G\" Nendo=\"22\" print=\"true\"",
                 "Id=\"3\" GroupId=\"G\" Nendo=\"24\" print=\"false\"",
                 "Id=\"4\" GroupId=\"H\" Nendo=\"26\" print=\"true\"");
 
-            Assert.Equal("2", list.GetInstlledNewestIdInGroupId("G"));
-            Assert.Equal("1", list.GetInstlledNewestIdInGroupId("G", "presen"));
+            Assert.Equal("2", list.GetInstalledNewestIdInGroupId("G"));
+            Assert.Equal("1", list.GetInstalledNewestIdInGroupId("G", "presen"));
         }
 
         [Fact]
