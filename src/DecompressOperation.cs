@@ -61,10 +61,10 @@ namespace StdbUpdateUsingCabs
                 unpackToTempFolder();               // Cabファイルを解凍
                 // Each feature's output root is a numbered subfolder of outputRootFolderPath, for
                 // example feature 3 goes under "<root>\3".
-                UpdateXmlInfo update = new UpdateXmlInfo(Path.Combine(this.outputRootFolderPath, string.Format("{0}", FeatureIndex)));
+                UpdateXmlInfo update = new UpdateXmlInfo(Path.Combine(this.outputRootFolderPath, FeatureIndex.ToString()));
                 // The file definitions are loaded from the XML beside the cab, with the same name
                 // and a .xml extension, before OutputDeCabFiles reads UpdateXmlInfo.decabFiles.
-                update.Load(Path.ChangeExtension(string.Format("{0}", this.cabPath), ".xml"));
+                update.Load(Path.ChangeExtension(this.cabPath, ".xml"));
                 OutputDeCabFiles(unpackFolder, FeatureIndex);       // 配置先フォルダへの出力
 
             }

@@ -18,7 +18,7 @@ namespace StdbUpdateUsingCabs
             this.AttributeName = AttributeName;
             // Only the string "true", in any case, counts as installed; a null state would throw,
             // which AddInstFeature guards against.
-            Installed = FeatureState.ToLower() == "true" ? true : false;
+            Installed = FeatureState.ToLower() == "true";
             this.Size = Size;
         }
     }

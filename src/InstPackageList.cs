@@ -247,7 +247,7 @@ namespace StdbUpdateUsingCabs
                 return flag;
             }
 
-            bool installFlag = BoolStr.ToLower() == "true" ? true : false;
+            bool installFlag = BoolStr.ToLower() == "true";
 
             Load(XmlPath);
 
@@ -289,7 +289,7 @@ namespace StdbUpdateUsingCabs
                 return flag;
             }
 
-            bool installFlag = BoolStr.ToLower() == "true" ? true : false;
+            bool installFlag = BoolStr.ToLower() == "true";
 
             Load(XmlPath);
 
@@ -347,7 +347,7 @@ namespace StdbUpdateUsingCabs
             bool ret = true;
             try
             {
-                installFlag = BoolStr.ToLower() == "true" ? true : false;
+                installFlag = BoolStr.ToLower() == "true";
                 foreach (KeyValuePair<string, InstPackage> pair in Packages)
                 {
                     InstFeature feature = null;

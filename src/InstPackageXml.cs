@@ -89,7 +89,7 @@ namespace StdbUpdateUsingCabs
                 {
                     if (xmlNode.Attributes["PrintUpdateVersion"] == null)
                     {
-                        if (xmlNode.Attributes["print"] != null && xmlNode.Attributes["print"].Value.ToString().ToLower() == "true")
+                        if (xmlNode.Attributes["print"] != null && xmlNode.Attributes["print"].Value.ToLower() == "true")
                         {
                             XmlAttribute addAttribute = xmlDocument.CreateAttribute("PrintUpdateVersion");
                             addAttribute.Value = updateFeatures.printUpdateVer.ToString();
@@ -105,7 +105,7 @@ namespace StdbUpdateUsingCabs
 
                     if (xmlNode.Attributes["PresenUpdateVersion"] == null)
                     {
-                        if (xmlNode.Attributes["presen"] != null && xmlNode.Attributes["presen"].Value.ToString().ToLower() == "true")
+                        if (xmlNode.Attributes["presen"] != null && xmlNode.Attributes["presen"].Value.ToLower() == "true")
                         {
                             XmlAttribute addAttribute = xmlDocument.CreateAttribute("PresenUpdateVersion");
                             addAttribute.Value = updateFeatures.presenUpdateVer.ToString();
@@ -147,7 +147,7 @@ namespace StdbUpdateUsingCabs
                         (xmlNode.Attributes["MasterName"] != null) &&
                         !ret.Keys.Contains(Id))
                     {
-                        ret.Add(Id, xmlNode.Attributes["MasterName"].Value.ToString());
+                        ret.Add(Id, xmlNode.Attributes["MasterName"].Value);
                     }
                 }
 

@@ -111,7 +111,7 @@ namespace StdbUpdateUsingCabs
                                         }
                                         // Only the exact strings "1" or "true" enable the license;
                                         // "True" or "yes" count as false.
-                                        IsShowLicense = xtr.GetAttribute("showlicense") == "1" || xtr.GetAttribute("showlicense") == "true" ? true : false;
+                                        IsShowLicense = xtr.GetAttribute("showlicense") == "1" || xtr.GetAttribute("showlicense") == "true";
                                     }
                                     break;
                                 case "subject":
@@ -122,11 +122,11 @@ namespace StdbUpdateUsingCabs
                                             // Each subject is set from its own attribute, so an
                                             // absent attribute sets that subject to false rather
                                             // than keeping its earlier value.
-                                            Subjects["math"] = (xtr.GetAttribute("math") == "1" || xtr.GetAttribute("math") == "true") ? true : false;
-                                            Subjects["science"] = (xtr.GetAttribute("science") == "1" || xtr.GetAttribute("science") == "true") ? true : false;
-                                            Subjects["english"] = (xtr.GetAttribute("english") == "1" || xtr.GetAttribute("english") == "true") ? true : false;
-                                            Subjects["japanese"] = (xtr.GetAttribute("japanese") == "1" || xtr.GetAttribute("japanese") == "true") ? true : false;
-                                            Subjects["civics"] = (xtr.GetAttribute("civics") == "1" || xtr.GetAttribute("civics") == "true") ? true : false;
+                                            Subjects["math"] = xtr.GetAttribute("math") == "1" || xtr.GetAttribute("math") == "true";
+                                            Subjects["science"] = xtr.GetAttribute("science") == "1" || xtr.GetAttribute("science") == "true";
+                                            Subjects["english"] = xtr.GetAttribute("english") == "1" || xtr.GetAttribute("english") == "true";
+                                            Subjects["japanese"] = xtr.GetAttribute("japanese") == "1" || xtr.GetAttribute("japanese") == "true";
+                                            Subjects["civics"] = xtr.GetAttribute("civics") == "1" || xtr.GetAttribute("civics") == "true";
                                         }
                                         catch { }
                                     }

@@ -164,13 +164,7 @@ namespace StdbUpdateUsingCabs
 
         public override string ToString()
         {
-            return string.Format("{0}.{1}.{2}.{3}", new object[]
-            {
-                Major,
-                Minor,
-                Build,
-                Private
-            });
+            return string.Format("{0}.{1}.{2}.{3}", Major, Minor, Build, Private);
         }
     }
 }
