@@ -232,9 +232,8 @@ namespace StdbUpdateUsingCabs
                                     File.Copy(file, outPath, true);
                                     break;
                                 }
-                                catch(Exception e)
+                                catch
                                 {
-                                    string a = e.Message;
                                     break;
                                 }
                             }

@@ -429,10 +429,9 @@ namespace StdbUpdateUsingCabs
 				    }
                 }
 			}
-			catch(Exception e)
+			catch
 			{
 				// バージョンを取得できない場合はnullを返す
-				string Dmy = e.Message;
 			}
 			finally
 			{

@@ -289,8 +289,6 @@ namespace StdbUpdateUsingCabs
         /// <returns>true:対象ファイル</returns>
         private static bool IsRemove(string FileName, DelItem Di)
         {
-            bool ret;
-
             string TargetFile = Path.Combine(Di.Path, FileName);
             string Ext = Path.GetExtension(TargetFile).ToLower();
 
@@ -339,8 +337,7 @@ namespace StdbUpdateUsingCabs
                 }
             }
 
-            ret = DateRet && ExtRet && VerRet;
-            return ret;
+            return DateRet && ExtRet && VerRet;
         }
 
 		/// <summary>
@@ -376,10 +373,9 @@ namespace StdbUpdateUsingCabs
 				    }
                 }
 			}
-			catch(Exception e)
+			catch
 			{
 				// バージョンを取得できない場合はnullを返す
-				string Dmy = e.Message;
 			}
 			finally
 			{

@@ -45,19 +45,16 @@ namespace StdbUpdateUsingCabs
                 // An empty Line writes nothing, even when SubLine is set.
                 if (!String.IsNullOrEmpty(Line))
                 {
-                    DateTime Today = DateTime.Now;
-
                     // 記述時間をセット
-                    File.AppendAllText(ErrorLogPath, Today.ToString("yyyy/MM/dd HH:mm:ss ： "), Encoding.GetEncoding("SHIFT_JIS"));
+                    File.AppendAllText(ErrorLogPath, DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss ： "), Encoding.GetEncoding("SHIFT_JIS"));
                     
                     // 記述内容をセット
                     File.AppendAllText(ErrorLogPath, Line, Encoding.GetEncoding("SHIFT_JIS"));
 
                     if (!String.IsNullOrEmpty(SubLine))
                     {
-                        string Line2 = string.Format(" ({0})", SubLine);
                         // その他情報
-                        File.AppendAllText(ErrorLogPath, Line2, Encoding.GetEncoding("SHIFT_JIS"));
+                        File.AppendAllText(ErrorLogPath, string.Format(" ({0})", SubLine), Encoding.GetEncoding("SHIFT_JIS"));
                     }
                     // 改行セット
                     File.AppendAllText(ErrorLogPath, "\r\n", Encoding.GetEncoding("SHIFT_JIS"));

@@ -40,9 +40,8 @@ namespace StdbUpdateUsingCabs
                             {
                                 string title = reader.GetAttribute("title");
                                 string file = reader.GetAttribute("file");
-                                string dummy;
                                 // When a title repeats, the first file listed for it is kept.
-                                if (!string.IsNullOrEmpty(title) && !string.IsNullOrEmpty(file) && !ret.TryGetValue(title, out dummy))
+                                if (!string.IsNullOrEmpty(title) && !string.IsNullOrEmpty(file) && !ret.ContainsKey(title))
                                 {
                                     ret.Add(title, file);
                                 }
@@ -53,10 +52,9 @@ namespace StdbUpdateUsingCabs
                     reader.Close();
                 }
             }
-            catch(Exception e)
+            catch
             {
                 // Read errors are ignored; the pairs read so far are returned.
-                string Dmy = e.Message;
             }
             return ret;
         }

@@ -377,8 +377,7 @@ namespace StdbUpdateUsingCabs
         public int GetYearFromId(string Id)
         {
             int year = -1;
-            int
-                nendo;
+            int nendo;
             InstPackage op;
             if (Packages.TryGetValue(Id, out op))
             {
